@@ -106,7 +106,7 @@ internal class SysFunc
             // is returned, so earlier failures are lost.
             foreach (FileInfo fi in file)
             {
-                sFilename = Application.StartupPath + "\\" + path + "\\" + fi.ToString();
+                sFilename = Application.StartupPath + "\\" + path + "\\" + fi.Name;
                 sExtension = System.IO.Path.GetExtension(sFilename).ToUpper();
                 // Comparison is on the upper-cased extension, so ".exe" and ".Exe" also match.
                 if (sExtension == ".EXE" || sExtension == ".BAT" || sExtension == ".CMD")
