@@ -87,9 +87,9 @@ namespace SqlServer
         {
             MemoryStream message = new MemoryStream();
             byte[] header = new byte[8];
+            type = 0;
             do
             {
-                type = 0;
                 if (!Fill(stream, header))
                     return null;
                 type = header[0];
