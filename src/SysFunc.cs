@@ -81,6 +81,8 @@ internal class SysFunc
                 // returns; without it the shell waits for more input and this call blocks.
                 p.StandardInput.WriteLine(str + "&exit");
                 p.StandardInput.AutoFlush = true;
+                p.BeginErrorReadLine();
+                p.StandardOutput.ReadToEnd();
 
                 //等待程序执行完退出进程
                 p.WaitForExit();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -57,6 +58,10 @@ namespace zPublicLibrary.Tests
             string file = Path.Combine(dir, "cmd.txt");
             SysFunc.cmdexe("echo done > " + file);
             Assert.True(File.Exists(file));
+
+            string big = Path.Combine(dir, "big.txt");
+            Assert.True(Task.Run(() => SysFunc.cmdexe("seq 100000 && seq 100000 1>&2 && echo done > " + big)).Wait(TimeSpan.FromSeconds(60)));
+            Assert.True(File.Exists(big));
         }
     }
 }
