@@ -159,7 +159,7 @@ namespace zPublicLibrary
             }
             catch (Exception ex)
             {
-                errString = ex.Message.ToString();
+                errString = ex.Message;
             }
             finally
             {

@@ -60,7 +60,7 @@ internal class SysFunc
         {
             // Start failures come back as the message text; an empty string means the program
             // started and exited, whatever its exit code.
-            ss = Ex.Message.ToString();
+            ss = Ex.Message;
         }
         return ss;
     } 
